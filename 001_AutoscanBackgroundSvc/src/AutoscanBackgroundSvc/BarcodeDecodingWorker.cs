@@ -56,9 +56,8 @@ namespace AutoscanBackgroundSvc
         }
         private void LogDecodeFileResponse(BarcodeDecodeResponse decoded)
         {
-            // The status word is appended directly after the file name, with no separator.
             StringBuilder Message = new StringBuilder(System.IO.Path.GetFileName(decoded.FileName));
-            Message.Append(decoded.Ok ? "Success" : "Failure");
+            Message.Append(decoded.Ok ? " Success" : " Failure");
             Message.Append($" {decoded.BarcodeCount} Barcodes found: {decoded.AllBarcodes}");
             Log.LogInformation(Message.ToString());
         }

@@ -1,0 +1,7 @@
+namespace AutoScan.BarcodeScanningCommon
+{
+    public interface IAutoscanIniFileReader
+    {
+        string? GetValue(string section, string key);
+    }
+}

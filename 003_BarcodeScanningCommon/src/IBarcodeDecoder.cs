@@ -1,0 +1,7 @@
+namespace AutoScan.BarcodeScanningCommon
+{
+    public interface IBarcodeDecoder
+    {
+        BarcodeDecodeResponse Decode(BarcodeDecodeRequest request);
+    }
+}
