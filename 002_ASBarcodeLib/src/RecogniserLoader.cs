@@ -136,9 +136,8 @@ namespace ASBarcodeLib
                     recognizerName = "AutoScan.Plugin." + recognizerName;
                 }
 
-                // Compares the recognizer object with the name string, so the match depends on the
-                // recognizer's Equals.
-                return plugins.SelectMany(r => r.Recognizers).FirstOrDefault(p => p.Equals(recognizerName));
+                // Matches the recognizer's type full name, the name that ListRecognizers lists.
+                return plugins.SelectMany(r => r.Recognizers).FirstOrDefault(p => p.GetType().FullName == recognizerName);
             }
         }
     }

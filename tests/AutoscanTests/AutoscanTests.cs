@@ -104,5 +104,25 @@ namespace AutoscanTests
             var decoded = Decoder().Decode(new BarcodeDecodeRequest { FileName = codes, Region = new System.Drawing.Rectangle(0, 0, 225, 200) });
             Assert.Equal("first", decoded.AllBarcodes);
         }
+
+        [Fact]
+        public void LoaderFindsTheRecognizerByItsNames()
+        {
+            Assert.Contains("AutoScan.Plugin.ZXingRecognizer", RecogniserLoader.ListRecognizers());
+            Assert.NotNull(RecogniserLoader.GetRecogniser("Autoscan.Plugin.ZXing"));
+            Assert.NotNull(RecogniserLoader.GetRecogniser("", "ZXingRecognizer"));
+            Assert.NotNull(RecogniserLoader.GetRecogniser("Autoscan.Plugin.ZXing", "AutoScan.Plugin.ZXingRecognizer"));
+            Assert.Null(RecogniserLoader.GetRecogniser("", "NoSuchRecognizer"));
+        }
+
+        [Fact]
+        public void LoaderListsAPluginThatFailsToLoad()
+        {
+            RecogniserLoader.InitPlugins();
+            File.WriteAllText(Path.Combine(_root, "Autoscan.Plugin.Broken.dll"), "not an assembly");
+            RecogniserLoader.RefreshPluginsAt(_root);
+            Assert.StartsWith("Autoscan.Plugin.Broken: ", Assert.Single(RecogniserLoader.ListRecognizerErrors()));
+            Assert.NotNull(RecogniserLoader.GetRecogniser("", ""));
+        }
     }
 }
