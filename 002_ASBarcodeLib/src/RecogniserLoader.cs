@@ -118,7 +118,7 @@ namespace ASBarcodeLib
 
             if (string.IsNullOrEmpty(recognizerName))
             {
-                var plugin = plugins.FirstOrDefault();
+                var plugin = plugins.FirstOrDefault(r => r.Recognizers.Any());
                 if (plugin == null)
                 {
                     return null;

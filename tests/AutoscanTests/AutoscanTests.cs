@@ -6,6 +6,7 @@ using SixLabors.ImageSharp;
 using SixLabors.ImageSharp.PixelFormats;
 using SixLabors.ImageSharp.Processing;
 using System.IO.Abstractions;
+using System.Reflection;
 using System.Text;
 using Xunit;
 using ZXing;
@@ -118,9 +119,11 @@ namespace AutoscanTests
         [Fact]
         public void LoaderListsAPluginThatFailsToLoad()
         {
-            RecogniserLoader.InitPlugins();
+            // Empties the process-wide list, so the broken plugin is found before the working one.
+            typeof(RecogniserLoader).GetProperty("Recognizers", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, new List<PluginInformation>());
             File.WriteAllText(Path.Combine(_root, "Autoscan.Plugin.Broken.dll"), "not an assembly");
             RecogniserLoader.RefreshPluginsAt(_root);
+            RecogniserLoader.RefreshPluginsAt(Path.GetDirectoryName(typeof(RecogniserLoader).Assembly.Location)!);
             Assert.StartsWith("Autoscan.Plugin.Broken: ", Assert.Single(RecogniserLoader.ListRecognizerErrors()));
             Assert.NotNull(RecogniserLoader.GetRecogniser("", ""));
         }
