@@ -13,7 +13,7 @@ namespace ASBarcodeLib
     /// </summary>
     public static class RecogniserLoader
     {
-        private static List<PluginInformation> Recognizers { get; set; } = new List<PluginInformation>();
+        private static List<PluginInformation> Plugins { get; set; } = new List<PluginInformation>();
 
 
         //Seek for DLL File in Input Directory.
@@ -21,7 +21,7 @@ namespace ASBarcodeLib
         {
             if (!Directory.Exists(path))
             {
-                return Recognizers;
+                return Plugins;
             }
 
             var dllFileNames = Directory.GetFiles(path, "Autoscan.Plugin.*.dll");
@@ -29,7 +29,7 @@ namespace ASBarcodeLib
             {
                 // Skips a DLL whose file name already has an entry, ignoring case, so a refresh
                 // adds only new plugins.
-                if (Recognizers.Any(r => r.PluginName.Equals(Path.GetFileNameWithoutExtension(dllFile),StringComparison.InvariantCultureIgnoreCase)))
+                if (Plugins.Any(r => r.PluginName.Equals(Path.GetFileNameWithoutExtension(dllFile),StringComparison.InvariantCultureIgnoreCase)))
                 {
                     continue;
                 }
@@ -54,7 +54,7 @@ namespace ASBarcodeLib
                         }
                         // A plugin that loads cleanly but has no recognizer types gets no entry,
                         // so it is retried on every refresh.
-                        Recognizers.Add(pluginInformation);
+                        Plugins.Add(pluginInformation);
                     }
                 }
                 catch (ReflectionTypeLoadException rtle)
@@ -62,23 +62,23 @@ namespace ASBarcodeLib
                     pluginInformation.PluginErrorMessage = string.Join(",", rtle.LoaderExceptions.Select(e => e.Message).ToArray());
                     // Failed plugins are still recorded, with the joined loader messages, so they
                     // are not retried and show up in the error list.
-                    Recognizers.Add(pluginInformation);
+                    Plugins.Add(pluginInformation);
                 }
                 catch (Exception ex)
                 {
                     pluginInformation.PluginErrorMessage = ex.Message;
-                    Recognizers.Add(pluginInformation);
+                    Plugins.Add(pluginInformation);
                 }
             }
 
-            return Recognizers;
+            return Plugins;
         }
 
         public static void InitPlugins(string path = "")
         {
             // Any entry, even a failed one, counts as initialised, so a later path argument is
             // ignored.
-            if (Recognizers.Count > 0)
+            if (Plugins.Count > 0)
             {
                 return;
             }
@@ -95,14 +95,14 @@ namespace ASBarcodeLib
         public static IEnumerable<string> ListRecognizers()
         {
             InitPlugins();
-            return Recognizers.SelectMany(r => r.Recognizers).Select(p => p.GetType().FullName).ToArray();
+            return Plugins.SelectMany(r => r.Recognizers).Select(p => p.GetType().FullName).ToArray();
         }
 
         public static IEnumerable<string> ListRecognizerErrors()
         {
             InitPlugins();
             // Assumes every entry has a non-null error message.
-            return Recognizers.Where(r => r.PluginErrorMessage.Any()).Select(r => r.PluginName + ": " + r.PluginErrorMessage);
+            return Plugins.Where(r => r.PluginErrorMessage.Any()).Select(r => r.PluginName + ": " + r.PluginErrorMessage);
         }
 
         public static void RefreshPluginsAt(string path)
@@ -114,7 +114,7 @@ namespace ASBarcodeLib
         {
             InitPlugins();
             IEnumerable<PluginInformation> plugins = null;
-            plugins = string.IsNullOrEmpty(pluginName) ?  Recognizers : Recognizers.Where(r => r.PluginName == pluginName);
+            plugins = string.IsNullOrEmpty(pluginName) ?  Plugins : Plugins.Where(r => r.PluginName == pluginName);
 
             if (string.IsNullOrEmpty(recognizerName))
             {

@@ -120,7 +120,7 @@ namespace AutoscanTests
         public void LoaderListsAPluginThatFailsToLoad()
         {
             // Empties the process-wide list, so the broken plugin is found before the working one.
-            typeof(RecogniserLoader).GetProperty("Recognizers", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, new List<PluginInformation>());
+            typeof(RecogniserLoader).GetProperty("Plugins", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, new List<PluginInformation>());
             File.WriteAllText(Path.Combine(_root, "Autoscan.Plugin.Broken.dll"), "not an assembly");
             RecogniserLoader.RefreshPluginsAt(_root);
             RecogniserLoader.RefreshPluginsAt(Path.GetDirectoryName(typeof(RecogniserLoader).Assembly.Location)!);
