@@ -113,8 +113,7 @@ namespace ASBarcodeLib
         public static IRecognizer GetRecogniser(string pluginName = "", string recognizerName = "")
         {
             InitPlugins();
-            IEnumerable<PluginInformation> plugins = null;
-            plugins = string.IsNullOrEmpty(pluginName) ?  Plugins : Plugins.Where(r => r.PluginName == pluginName);
+            IEnumerable<PluginInformation> plugins = string.IsNullOrEmpty(pluginName) ? Plugins : Plugins.Where(r => r.PluginName == pluginName);
 
             if (string.IsNullOrEmpty(recognizerName))
             {
@@ -124,8 +123,7 @@ namespace ASBarcodeLib
                     return null;
                 }
 
-                var recog = plugin.Recognizers.FirstOrDefault();
-                return recog;
+                return plugin.Recognizers.FirstOrDefault();
             }
             else
             {
